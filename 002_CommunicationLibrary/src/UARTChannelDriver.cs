@@ -366,6 +366,7 @@ namespace CommunicationLibrary
                                         this._receivedDataBuffer.AddRange(this._receivedFrameBuffer.SubArray(3, dataLength));
                                         this._receivedFrameBuffer.RemoveRange(0, frameLength);
                                         frameType = null;
+                                        this.AcknowledgeReception();
                                         this._answerReceivedEvent.Set();
                                         this.OnDataReceived();
                                     }
