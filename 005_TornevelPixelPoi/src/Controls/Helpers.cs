@@ -3,8 +3,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using WPFControls.Base.Enums;
-using WPFControls.Base.Helpers;
 
 namespace Tornevel.PixelPoi.Controls
 { 

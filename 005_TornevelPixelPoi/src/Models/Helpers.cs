@@ -15,7 +15,7 @@ namespace Tornevel.PixelPoi.Models
         /// Returns one frame per image column, each holding FramePixelSize pixels packed as three
         /// 12-bit channels. Throws if the raw picture is too large for the device's pattern memory.
         /// </summary>
-        public static Mode CreateMode(BitmapSource image, int brightnessFactor, double stretchMultiplier, DeviceDescriptor device, bool correctColors)
+        public static CommunicationLibrary.Mode CreateMode(BitmapSource image, int brightnessFactor, double stretchMultiplier, DeviceDescriptor device, bool correctColors)
         {
             var pixels = device.ModePixelsCount;
 
@@ -60,7 +60,7 @@ namespace Tornevel.PixelPoi.Models
             // 4 or more, values exceed 12 bits and bleed into the next field of the packed data.
             var f = (int)Math.Round(Math.Pow(2, brightnessFactor + 1));
 
-            var result = new Mode(pixels);
+            var result = new CommunicationLibrary.Mode(pixels);
 
             if (device.IsLite || device.IsTech)
             {

@@ -16,6 +16,7 @@ using System.Xml.Serialization;
 using WPFControls.Service.Commands;
 using WPFControls.Service.Dialogs;
 using WPFControls.Service.Dialogs.ViewModels;
+using Mode = CommunicationLibrary.Mode;
 
 namespace Tornevel.PixelPoi.ViewModels {
     public class MainViewModel : ViewModelBase {
@@ -110,7 +111,7 @@ namespace Tornevel.PixelPoi.ViewModels {
             // view model.
             List<SingleModeViewModel> singleModesViewModels = new List<SingleModeViewModel>(); // this has to be stored separatelly because we don't hold direct link from single mode to view model (when we have a sequence view model and we want to link with a single mode view model) 
             List<SequenceModeViewModel> sequenceModesViewModels = new List<SequenceModeViewModel>(); // store it separatelly to process last
-            foreach(Mode mode in Project.Modes) {
+            foreach(Models.Mode mode in Project.Modes) {
                 if(mode is SequenceMode) {
                     SequenceModeViewModel sequence = new SequenceModeViewModel(mode as SequenceMode);
                     ModesViewModels.Add(sequence);
@@ -186,7 +187,7 @@ namespace Tornevel.PixelPoi.ViewModels {
             List<int> modeIds = new List<int>();
             // Built once and shared by every mode that has no image, with brightness 0, stretch
             // 1.0 and no colour enhancement.
-            Mode defaultMode = Helpers.CreateMode(new BitmapImage(new Uri(defaultIconPath, UriKind.Relative)), 0, 1.0, Project.Device, false);
+            Mode defaultMode = Helpers.CreateMode(new BitmapImage(new Uri(defaultIconPath, UriKind.Absolute)), 0, 1.0, Project.Device, false);
             List<List<SequenceItem>> sequences = new List<List<SequenceItem>>();
             List<int> sequenceIds = new List<int>();
             bool error = false;
@@ -283,7 +284,7 @@ namespace Tornevel.PixelPoi.ViewModels {
             List<int> modeIds = new List<int>();
             // Built once and shared by every mode that has no image, with brightness 0, stretch
             // 1.0 and no colour enhancement.
-            Mode defaultMode = Helpers.CreateMode(new BitmapImage(new Uri(defaultIconPath, UriKind.Relative)), 0, 1.0, Project.Device, false);
+            Mode defaultMode = Helpers.CreateMode(new BitmapImage(new Uri(defaultIconPath, UriKind.Absolute)), 0, 1.0, Project.Device, false);
             List<List<SequenceItem>> sequences = new List<List<SequenceItem>>();
             List<int> sequenceIds = new List<int>();
             bool error = false;
@@ -368,7 +369,7 @@ namespace Tornevel.PixelPoi.ViewModels {
         #region Save/Load Project
         public ICommand NewProjectCommand { get; private set; }
         private void NewProjectCommand_Executed(object parametr) {
-            MessageBoxViewModel dialog = new MessageBoxViewModel(ViewModelBase.FindResourceString("CreateProjectInstructions"), ViewModelBase.FindResourceString("CreateProjectMessage"), null, MessageBoxViewModel.OkCancelButtons, MessageBoxIcon.Question);
+            MessageBoxViewModel dialog = new MessageBoxViewModel(ViewModelBase.FindResourceString("CreateProjectInstructions"), ViewModelBase.FindResourceString("CreateProjectMessage"), null, MessageBoxViewModel.OkCancelButtons, MessageBoxIcon.Warning);
             DialogService.ShowMessageBox(dialog);
             if(dialog.Result == MessageBoxButtonType.Ok) {
                 // Replaces the static Project; view models must be rebuilt, or they keep pointing

@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using WPFControls.Service.Commands;
 using WPFControls.Service.Dialogs.ViewModels;
+using Mode = Tornevel.PixelPoi.Models.Mode;
 
 namespace Tornevel.PixelPoi.ViewModels
 {
@@ -146,6 +147,16 @@ namespace Tornevel.PixelPoi.ViewModels
             LoadSequenceCommand = new RelayCommand(LoadSequenceCommand_Execute);
             SaveSequenceCommand = new RelayCommand(SaveSequenceCommand_Execute);
             ClearModeCommand = new RelayCommand(ClearModeCommand_Executed, ClearModeCommand_CanExecute);
+        }
+
+        /// <summary>
+        /// Inserts a picture for 1 s at the index, in the element list and the key frames alike.
+        /// </summary>
+        public void InsertElement(int index, SingleModeViewModel singleMode)
+        {
+            var keyframe = new SequenceModeKeyFrame() { Duration = 1 };
+            SequenceElements.Insert(index, new SequenceElementViewModel(keyframe) { ParentSequence = this, SingleMode = singleMode });
+            _mode.KeyFrames.Insert(index, keyframe);
         }
 
         public void LoadSequence(string fileName)
