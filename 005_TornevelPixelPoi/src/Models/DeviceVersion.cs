@@ -34,9 +34,9 @@ namespace Tornevel.PixelPoi.Models
                 // No support for bootloader and firmware version checks.
 
                 var regex = System.Text.RegularExpressions.Regex.Match(model, @"^\w+\s+(\d+)\s*(HD)?\s+(i)?(u)?(v)?\s?v(.*)?$");
-                // Group 7 is the text after a literal "v", so "iPixel 80 HD v2" gives hardware 2;
+                // Group 6 is the text after a literal "v", so "iPixel 80 HD v2" gives hardware 2;
                 // bootloader and firmware stay 0. A failure here propagates to the caller.
-                var version = regex.Groups[7].Value;
+                var version = regex.Groups[6].Value;
 
                 HardwareVersion = Convert.ToInt32(version);
             }
