@@ -26,21 +26,17 @@ namespace PixelPoi.Tests
             Assert.Equal(0, converter.TransformColor(new RawColor { B = 100 }).B);
         }
 
-        [Theory]
-        [InlineData("profile.xml")]
-        [InlineData("profileHD.xml")]
-        [InlineData("profileLite.xml")]
-        public void ShippedProfilesLoadAndKeepTwelveBitColours(string name)
+        [Fact]
+        public void ShippedProfilesLoadAndKeepTwelveBitColours()
         {
-            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Template", "ColorProfiles", name);
+            foreach (string name in new[] { "profile.xml", "profileHD.xml", "profileLite.xml" })
+            {
+                var converter = RawColorConverter.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Template", "ColorProfiles", name));
+                var output = converter.TransformColor(new RawColor { R = 4080, G = 2048, B = 0 });
 
-            var converter = RawColorConverter.Load(path);
-            var output = converter.TransformColor(new RawColor { R = 4080, G = 2048, B = 0 });
-
-            Assert.Equal(4095, converter.MaxValue);
-            Assert.Equal(4080, output.R);
-            Assert.Equal(2048, output.G);
-            Assert.Equal(0, output.B);
+                Assert.Equal(4095, converter.MaxValue);
+                Assert.Equal(new ushort[] { 4080, 2048, 0 }, new[] { output.R, output.G, output.B });
+            }
         }
     }
 }
