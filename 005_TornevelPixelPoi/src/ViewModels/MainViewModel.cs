@@ -369,7 +369,7 @@ namespace Tornevel.PixelPoi.ViewModels {
         #region Save/Load Project
         public ICommand NewProjectCommand { get; private set; }
         private void NewProjectCommand_Executed(object parametr) {
-            MessageBoxViewModel dialog = new MessageBoxViewModel(ViewModelBase.FindResourceString("CreateProjectInstructions"), ViewModelBase.FindResourceString("CreateProjectMessage"), null, MessageBoxViewModel.OkCancelButtons, MessageBoxIcon.Warning);
+            MessageBoxViewModel dialog = new MessageBoxViewModel(ViewModelBase.FindResourceString("CreateProjectInstructions"), ViewModelBase.FindResourceString("CreateProjectMessage"), null, MessageBoxViewModel.OkCancelButtons, MessageBoxIcon.Question);
             DialogService.ShowMessageBox(dialog);
             if(dialog.Result == MessageBoxButtonType.Ok) {
                 // Replaces the static Project; view models must be rebuilt, or they keep pointing

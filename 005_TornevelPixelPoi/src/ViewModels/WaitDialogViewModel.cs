@@ -75,6 +75,7 @@ namespace Tornevel.PixelPoi.ViewModels
 
         private async void DialogDescriptor_Activated(object sender, WPFControls.Service.Dialogs.DialogEventHandlerArgs e)
         {
+            e.DialogDescriptor.Activated -= DialogDescriptor_Activated;
             try
             {
                 await _task;

@@ -123,6 +123,8 @@ namespace WPFControls.Service.Dialogs.ViewModels
 
         Information,
 
-        Shield
+        Shield,
+
+        Question
     }
 }
