@@ -46,7 +46,8 @@ namespace CommunicationLibrary
         public void WriteMode(int modeId, Mode mode)
         {
             // Blocks until the write finishes; any exception arrives wrapped in an
-            // AggregateException.
+            // AggregateException. The async method does not resume on the caller's context, so a
+            // UI thread can block here.
             WriteModeAsync(modeId, mode).Wait();
         }
 
@@ -105,7 +106,7 @@ namespace CommunicationLibrary
                 ((IProgress<double>)Progress).Report((double)0.66);
                 _driver.WritePage(modeId, 1, data, 512, 512);
                 ((IProgress<double>)Progress).Report((double)1);
-            });
+            }).ConfigureAwait(false);
         }
 
         public async Task WriteModeAsync(int modeId, Mode mode)
@@ -114,9 +115,11 @@ namespace CommunicationLibrary
             await Task.Factory.StartNew(() =>
             {
                 ((IProgress<double>)Progress).Report(0);
-                // Rounds up so a partial sector is still erased. Size 1300 with EraseSectorSize
-                // 4096 gives 1.
-                int sectorsCount = (int)Math.Ceiling((double)mode.Size / mode.EraseSectorSize);
+                if (mode.EraseSectorSize == 0)
+                    throw new ArgumentException("EraseSectorSize is not set", "mode");
+                // The header page is erased with the data, and a partial sector is still erased.
+                // Size 1300 plus the 512-byte header with EraseSectorSize 4096 gives 1.
+                int sectorsCount = (int)Math.Ceiling((double)(mode.Size + UARTChannelDriver.WritePageSize) / mode.EraseSectorSize);
 
                 byte[] descriptor = new byte[512]; //1 page
                 //write mode header. 
@@ -155,7 +158,7 @@ namespace CommunicationLibrary
                 }
 
                 ((IProgress<double>)Progress).Report(1);
-            });
+            }).ConfigureAwait(false);
         }
 
         /// <summary>

@@ -142,7 +142,7 @@ namespace CommunicationLibrary
         public bool Reset()
         {
             Close();
-            return Open();
+            return Open(_isNewDevice);
         }
 
         #region Commands
@@ -292,8 +292,11 @@ namespace CommunicationLibrary
             {
                 count = BytesToRead;
             }
-            this._receivedDataBuffer.CopyTo(0, buffer, offset, count);
-            this._receivedDataBuffer.RemoveRange(0, count);
+            lock (this._receivedDataBuffer)
+            {
+                this._receivedDataBuffer.CopyTo(0, buffer, offset, count);
+                this._receivedDataBuffer.RemoveRange(0, count);
+            }
             return count;
         }
 
@@ -335,11 +338,11 @@ namespace CommunicationLibrary
                     switch (frameType)
                     {
                         case FrameType.Acknowledge:
-                            // An acknowledge is recognised by its type byte alone. Only that one
-                            // byte is removed here.
-                            if (_receivedFrameBuffer.Count >= 1)
+                            // An acknowledge is the type byte and a zero length, as
+                            // AcknowledgeReception sends it; all three bytes are removed here.
+                            if (_receivedFrameBuffer.Count >= 3)
                             {
-                                this._receivedFrameBuffer.RemoveRange(0, 1);
+                                this._receivedFrameBuffer.RemoveRange(0, 3);
                                 frameType = null;
 
                                 this._acknowlegeReceivedEvent.Set();
@@ -363,7 +366,8 @@ namespace CommunicationLibrary
                                     ushort frameCrc = (ushort)((_receivedFrameBuffer[frameLength - 2] << 8) + _receivedFrameBuffer[frameLength - 1]);
                                     if (frameCrc == crc)
                                     {
-                                        this._receivedDataBuffer.AddRange(this._receivedFrameBuffer.SubArray(3, dataLength));
+                                        lock (this._receivedDataBuffer)
+                                            this._receivedDataBuffer.AddRange(this._receivedFrameBuffer.SubArray(3, dataLength));
                                         this._receivedFrameBuffer.RemoveRange(0, frameLength);
                                         frameType = null;
                                         this.AcknowledgeReception();

@@ -1,7 +1,7 @@
 // Stand-in for the poi (the LED device) on the serial port. It is written from what
 // CommunicationLibrary.UARTChannelDriver sends and expects: every valid frame gets an acknowledge
-// (the single byte 0x02) and then an answer frame holding the command byte and ASCII text. Pages
-// and firmware lines are kept in memory; each command prints one line.
+// ([2][0][0], the frame the driver sends for its own) and then an answer frame holding the command
+// byte and ASCII text. Pages and firmware lines are kept in memory; each command prints one line.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -107,7 +107,7 @@ namespace PoiDevice
             }
             byte[] data = frame.Skip(3).Take(length).ToArray();
             string answer = Answer(data);
-            var reply = new List<byte> { 2 };
+            var reply = new List<byte> { 2, 0, 0 };
             if (answer != null)
                 reply.AddRange(Frame(new[] { data[0] }.Concat(Encoding.ASCII.GetBytes(answer)).ToArray()));
             _port.Write(reply.ToArray(), 0, reply.Count);

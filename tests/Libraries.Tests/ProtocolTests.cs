@@ -66,6 +66,48 @@ namespace Libraries.Tests
         }
 
         [Fact]
+        public void WriteModeErasesTheHeaderPageTooAndNeedsASectorSize()
+        {
+            StartDevice(new Device(_pty.DevicePort, "iPixel 80 3.1.12"));
+            var manager = new ModesManager(_driver);
+
+            // Header page and 1024 data bytes fill more than one 1024-byte sector.
+            manager.WriteMode(11, new Mode(80) { EraseSectorSize = 1024, Data = new byte[1024] });
+            Assert.ThrowsAny<Exception>(() => manager.WriteMode(12, new Mode(80) { Data = new byte[1024] }));
+
+            Assert.Equal("ERASE mode 11: 2 sectors", _device.Log[0]);
+            Assert.DoesNotContain(_device.Log, line => line.Contains("mode 12"));
+        }
+
+        [Fact]
+        public void WritesReturnOnAThreadWhoseContextWaitsForThem()
+        {
+            StartDevice(new Device(_pty.DevicePort, "iPixel 80 3.1.12"));
+            Exception error = null;
+            // Like a UI thread blocked in Wait: what is posted to its context never runs.
+            var ui = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new BlockedContext());
+                try
+                {
+                    var manager = new ModesManager(_driver);
+                    manager.WriteSequenceMode(1, new[] { new SequenceItem { ModeID = 11, MillisecondsCount = 1000 } }.ToList());
+                    manager.WriteMode(11, new Mode(80) { EraseSectorSize = 1024, Data = new byte[360] });
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+            }) { IsBackground = true };
+
+            ui.Start();
+
+            Assert.True(ui.Join(10000), "the writes did not return");
+            Assert.Null(error);
+            Assert.Equal(2, _device.Pages[11].Count);
+        }
+
+        [Fact]
         public void WriteSequenceModeLaysOutItemsAndCutsPast254()
         {
             StartDevice(new Device(_pty.DevicePort, "iPixel 80 3.1.12"));
@@ -117,6 +159,11 @@ namespace Libraries.Tests
 
             var error = Assert.ThrowsAny<Exception>(() => _driver.WhoIs());
             Assert.Equal("Fail to transmit frame", error.Message);
+        }
+
+        private sealed class BlockedContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { }
         }
 
         /// <summary>Acknowledges every frame but answers text the driver does not expect.</summary>
