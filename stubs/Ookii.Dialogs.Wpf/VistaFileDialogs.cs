@@ -61,13 +61,11 @@ namespace Ookii.Dialogs.Wpf
 
         public bool RestoreDirectory { get; set; }
 
-        /// <summary>
-        /// CheckFileExists is not passed on: saving must be able to create a new file.
-        /// </summary>
         public bool? ShowDialog(Window owner)
         {
             var dialog = new Microsoft.Win32.SaveFileDialog
             {
+                CheckFileExists = CheckFileExists,
                 InitialDirectory = InitialDirectory,
                 Title = Title,
                 Filter = Filter,

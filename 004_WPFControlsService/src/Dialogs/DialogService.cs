@@ -211,7 +211,7 @@ namespace WPFControls.Service.Dialogs
         {
             var dialog = new Ookii.Dialogs.Wpf.VistaSaveFileDialog
             {
-                CheckFileExists = true,
+                CheckFileExists = false,
                 InitialDirectory = viewModel.InitialDirectory,
                 Title = viewModel.WindowTitle,
                 Filter = viewModel.Filter,
@@ -301,6 +301,9 @@ namespace WPFControls.Service.Dialogs
                 // Shows the system acquisition dialog for scanners only, asking for colour at
                 // maximum quality.
                 var wImageFile = manager.ShowAcquireImage(WIA.WiaDeviceType.ScannerDeviceType, WIA.WiaImageIntent.ColorIntent, WIA.WiaImageBias.MaximizeQuality, "{B96B3CAE-0728-11D3-9D7B-0000F81EF32E}", false, true, false);
+                // A cancelled acquisition returns no image and leaves the view model unchanged.
+                if (wImageFile == null)
+                    return viewModel;
                 var data = wImageFile.FileData.BinaryData as byte[];
                 var ms = new MemoryStream(data);
                 // On success only ImageSource is set; on COM failure the user sees a message and
