@@ -96,8 +96,11 @@ namespace Tornevel.PixelPoi
             }
             catch
             {
+                // The stored culture is cleared for the next start, and the error still ends the
+                // program.
                 Tornevel.PixelPoi.Properties.Settings.Default.Culture = string.Empty;
                 Tornevel.PixelPoi.Properties.Settings.Default.Save();
+                throw;
             }
         }
 

@@ -68,7 +68,7 @@ namespace PixelPoi.Tests
             Assert.True(newer > a && newer >= b && a < newer);
             Assert.True(new DeviceVersion(2, 1, 5) == a);
             Assert.Equal(1, DeviceVersion.Compare(null, a));
-            Assert.Equal(1, DeviceVersion.Compare(a, null));
+            Assert.Equal(-1, DeviceVersion.Compare(a, null));
         }
     }
 }

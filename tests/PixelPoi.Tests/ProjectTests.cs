@@ -62,18 +62,24 @@ namespace PixelPoi.Tests
             v3.Modes.RemoveAt(89);
             var future = Project.BuildEmptyProject();
             future.Version = (ProjectVersion)3;
+            var dangling = Project.BuildEmptyProject();
+            ((SequenceMode)dangling.Modes[0]).KeyFrames.Add(new SequenceModeKeyFrame { ModeId = 2, Duration = 1 });
 
             Assert.Equal("Bad V1 format", Assert.Throws<Exception>(() => v1.Upgrade()).Message);
             Assert.Equal("Bad project format", Assert.Throws<Exception>(() => v3.Upgrade()).Message);
             Assert.Equal("Unsupported project version", Assert.Throws<Exception>(() => future.Upgrade()).Message);
+            // Mode 2 is a sequence, so the key frame names no picture.
+            Assert.Equal("Bad key frame", Assert.Throws<Exception>(() => dangling.Upgrade()).Message);
         }
 
         [Fact]
         public void NearestVirtualModelGivesTheStickAndCordLengths()
         {
             var device = new DeviceDescriptor("iPixel 144 HD v2") { PortName = "COM3" };
+            var unmatched = new DeviceDescriptor("iPixel 64 3.1.2") { StickLength = 123 };
 
             Project.FillDeviceProperies(device);
+            Project.FillDeviceProperies(unmatched);
 
             Assert.Equal("VirtualPoi 80 HD", Project.FindNearestModel("iPixel 80 HD 3.1.12").Model);
             Assert.Equal("VirtualPoi 80 Long", Project.FindNearestModel("iPixel 80 Long 3.1.2").Model);
@@ -81,6 +87,7 @@ namespace PixelPoi.Tests
             Assert.Equal(310, device.StickLength);
             Assert.Equal(410, device.CordLength);
             Assert.Equal("iPixel 144 HD v2", device.Model);
+            Assert.Equal(123, unmatched.StickLength);
         }
     }
 }

@@ -57,10 +57,11 @@ namespace Tornevel.PixelPoi.Models
             
             set
             {
-                // Only PNG data decodes here; other formats throw from PngBitmapDecoder.
+                // Only PNG data decodes here; other formats throw from PngBitmapDecoder. The frame
+                // is decoded at once, as the stream is closed afterwards.
                 using (var stream = new MemoryStream(value))
                 {
-                    var decoder = new PngBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+                    var decoder = new PngBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
 
                     SourceImage = decoder.Frames.First();
 
@@ -176,8 +177,9 @@ namespace Tornevel.PixelPoi.Models
 
             var text = new FormattedText(Text, System.Globalization.CultureInfo.CurrentUICulture, System.Windows.FlowDirection.LeftToRight, new Typeface(FontName), FontSize * scale, new SolidColorBrush(TextColor));
 
-            // The width is capped at 2000 pixels; longer text is cut off at the right.
-            var image = new RenderTargetBitmap((int)System.Math.Min(text.WidthIncludingTrailingWhitespace + OffsetX, 2000), device.PixelsCount, 96, 96, PixelFormats.Default);
+            // The width covers the text moved by its scaled offset, from 1 up to 2000 pixels;
+            // longer text is cut off at the right.
+            var image = new RenderTargetBitmap((int)System.Math.Max(1, System.Math.Min(text.WidthIncludingTrailingWhitespace + OffsetX * scale, 2000)), device.PixelsCount, 96, 96, PixelFormats.Default);
             var visual = new DrawingVisual();
             var context = visual.RenderOpen();
 

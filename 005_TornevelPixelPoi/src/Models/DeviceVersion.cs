@@ -94,9 +94,9 @@ namespace Tornevel.PixelPoi.Models
         {
             if ((object)a == null && (object)b == null)
                 return 0;
-            // A single null side always counts as greater, whichever argument it is.
+            // A single null side counts as the greater one.
             if((object)a == null || (object)b == null)
-                return 1;
+                return (object)a == null ? 1 : -1;
 
             if (a.HardwareVersion == b.HardwareVersion
                 && a.BootloaderVersion == b.BootloaderVersion
@@ -123,12 +123,11 @@ namespace Tornevel.PixelPoi.Models
         }
 
         /// <summary>
-        /// The base hash is per instance, so equal versions can hash differently; hashing
-        /// collections do not group them by value.
+        /// Built from the three numbers, so equal versions hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return HardwareVersion ^ (BootloaderVersion << 8) ^ (FirmwareVersion << 16);
         }
 
         public override string ToString()

@@ -172,8 +172,9 @@ namespace Tornevel.PixelPoi.Models
                     // 1 gets 0xC. The next channel's top nibble fills the low half of byte 1.
                     // Bytes shared between two channels, or between two neighbouring pixels, are
                     // combined with +=. This equals a bitwise OR only while every value stays
-                    // within 12 bits. Branch order matters: IsLite is tested before IsHD, and IsHD
-                    // before IsTech.
+                    // within 12 bits. Branch order matters: IsLite is tested first, and an 80-pixel
+                    // HD Tech device goes to the Tech branch rather than the HD one. Other Tech
+                    // devices take the colour branches below.
                     if (device.IsLite)
                     {
                         // Lite with Icolor sends G, R, B.
@@ -222,7 +223,7 @@ namespace Tornevel.PixelPoi.Models
                             }
                         }
                     }
-                    else if (device.IsHD)
+                    else if (device.IsHD && !(device.IsTech && pixels == 80))
                     {
                         // These HD pixel counts send G, R, B, or R, B, G when Icolor. Every other
                         // HD count sends R, B, G.
@@ -293,7 +294,7 @@ namespace Tornevel.PixelPoi.Models
                             }
                         }
                     }
-                    else if (device.IsTech)
+                    else if (device.IsTech && device.IsHD)
                     {
                         if (device.IsHD)
                         {

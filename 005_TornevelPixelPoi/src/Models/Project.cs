@@ -85,7 +85,9 @@ namespace Tornevel.PixelPoi.Models
         {
             var nearestDevice = FindNearestModel(device.Model);
 
-            // A model with no virtual match throws NullReferenceException here.
+            // A model with no virtual match keeps its lengths.
+            if (nearestDevice == null)
+                return;
             device.CordLength = nearestDevice.CordLength;
             device.StickLength = nearestDevice.StickLength;
 
@@ -155,7 +157,11 @@ namespace Tornevel.PixelPoi.Models
                     throw new Exception("Bad project format");
             }
 
-            // Running Upgrade a second time only checks the count again.
+            // Every key frame must name a single mode, or the sequence cannot be shown.
+            if (Modes.OfType<SequenceMode>().SelectMany(s => s.KeyFrames).Any(k => !Modes.OfType<SingleMode>().Any(m => m.ModeId == k.ModeId)))
+                throw new Exception("Bad key frame");
+
+            // Running Upgrade a second time only checks the count and key frames again.
             Version = ProjectVersion.V3;
         }
 

@@ -241,7 +241,8 @@ namespace Tornevel.PixelPoi.ViewModels {
                 // write finishes.
                 int tasksLeft = modes.Count + sequences.Count;
                 Progress<double> progress = new Progress<double>();
-                ModesManager.Progress.ProgressChanged += (o, e) => { ((IProgress<double>)progress).Report(((modes.Count + sequences.Count - (tasksLeft - e)) / (modes.Count + sequences.Count))); };
+                EventHandler<double> progressChanged = (o, e) => { ((IProgress<double>)progress).Report(((modes.Count + sequences.Count - (tasksLeft - e)) / (modes.Count + sequences.Count))); };
+                ModesManager.Progress.ProgressChanged += progressChanged;
                 // Sequences are written before single modes. The writes run off the UI thread
                 // while the wait dialog blocks until the task ends.
                 Task task = Task.Run(async () => {
@@ -260,6 +261,7 @@ namespace Tornevel.PixelPoi.ViewModels {
                 DialogService.ShowDialog(typeof(WaitDialog), new WaitDialogViewModel(task, progress) { Message = ViewModelBase.FindResourceString("WaitDialogWriteModes") }, DialogService.FindDescriptor(App.MainViewModel));
                 // Runs only after the wait dialog has returned, so the port stays open for the
                 // whole upload.
+                ModesManager.Progress.ProgressChanged -= progressChanged;
                 Driver.Close();
             } else {
                 DialogService.ShowMessageBox(new MessageBoxViewModel(ViewModelBase.FindResourceString("ErrorMessageInstructions"), ViewModelBase.FindResourceString("ErrorMessageMessage")));
@@ -340,7 +342,8 @@ namespace Tornevel.PixelPoi.ViewModels {
                 // write finishes.
                 int tasksLeft = modes.Count + sequences.Count;
                 Progress<double> progress = new Progress<double>();
-                ModesManager.Progress.ProgressChanged += (o, e) => { ((IProgress<double>)progress).Report(((modes.Count + sequences.Count - (tasksLeft - e)) / (modes.Count + sequences.Count))); };
+                EventHandler<double> progressChanged = (o, e) => { ((IProgress<double>)progress).Report(((modes.Count + sequences.Count - (tasksLeft - e)) / (modes.Count + sequences.Count))); };
+                ModesManager.Progress.ProgressChanged += progressChanged;
                 // Sequences are written before single modes. The writes run off the UI thread
                 // while the wait dialog blocks until the task ends.
                 Task task = Task.Run(async () => {
@@ -359,6 +362,7 @@ namespace Tornevel.PixelPoi.ViewModels {
                 DialogService.ShowDialog(typeof(WaitDialog), new WaitDialogViewModel(task, progress) { Message = ViewModelBase.FindResourceString("WaitDialogWriteModes") }, DialogService.FindDescriptor(App.MainViewModel));
                 // Runs only after the wait dialog has returned, so the port stays open for the
                 // whole upload.
+                ModesManager.Progress.ProgressChanged -= progressChanged;
                 Driver.Close();
             } else {
                 DialogService.ShowMessageBox(new MessageBoxViewModel(ViewModelBase.FindResourceString("ErrorMessageInstructions"), ViewModelBase.FindResourceString("ErrorMessageMessage")));
@@ -401,11 +405,12 @@ namespace Tornevel.PixelPoi.ViewModels {
             OpenFileDialogViewModel dialog = new OpenFileDialogViewModel() { Filter = ViewModelBase.FindResourceString("SaveLoadProjectFilter") + "|*.ipp" };
             DialogService.ShowOpenFileDialog(dialog);
             if(dialog.Result ?? false) {
-                // LoadProject itself does not throw on a bad file, so a broken project file still
-                // loads as an empty one here.
+                // A broken project file throws here, so the current project stays.
                 try {
                     FileInfo fileInfo = new FileInfo(dialog.FileName);
-                    Project = LoadProject(fileInfo.FullName); // will initialize project with default values if any error occurs
+                    Project = LoadProject(fileInfo.FullName, false);
+                    HardwareViewModel.SelectedDevice = (DeviceDescriptor)Project.Device.Clone();
+                    Driver.PortName = Project.Device.PortName;
                     ProjectFilePath = fileInfo.FullName;
                     ProjectFileName = fileInfo.Name;
                     UpdateViewModels();
@@ -416,7 +421,7 @@ namespace Tornevel.PixelPoi.ViewModels {
             }
         }
 
-        private Project LoadProject(string fileName) {
+        private Project LoadProject(string fileName, bool emptyOnError = true) {
             Project project;
             try {
                 XmlSerializer serializer = new XmlSerializer(typeof(Project));
@@ -427,9 +432,10 @@ namespace Tornevel.PixelPoi.ViewModels {
                     file.Close();
                 }
                 // Upgrade runs on every deserialized project before use. If it throws, the project
-                // falls back to an empty one.
+                // falls back to an empty one, unless the caller asks for the error.
                 project.Upgrade();
             } catch {
+                if(!emptyOnError) throw;
                 project = Project.BuildEmptyProject();
             }
             return project;

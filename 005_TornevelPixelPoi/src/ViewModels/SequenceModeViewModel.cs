@@ -192,13 +192,14 @@ namespace Tornevel.PixelPoi.ViewModels
                             var singleMode = App.MainViewModel.ModesViewModels.First(mode => mode.ModeID == modeId) as SingleModeViewModel;
                             SequenceModeKeyFrame keyframe = new SequenceModeKeyFrame()
                             {
-                                ModeId = modeId,
-                                Duration = time
+                                ModeId = modeId
                             };
+                            // Time keeps the duration within its limits.
                             var element = new SequenceElementViewModel(keyframe)
                             {
                                 ParentSequence = this,
-                                SingleMode = singleMode
+                                SingleMode = singleMode,
+                                Time = time
                             };
                             // Rows are appended to the existing sequence, not replacing it, and
                             // rows read before a failing row stay added.
