@@ -101,11 +101,11 @@ namespace CommunicationLibrary
 
                 // The sector is erased before both 512-byte pages are written.
                 _driver.EraseSector(modeId, 1);
-                ((IProgress<double>)Progress).Report((double)0.33);
-                _driver.WritePage(modeId, 0, data, 0, 512);
-                ((IProgress<double>)Progress).Report((double)0.66);
-                _driver.WritePage(modeId, 1, data, 512, 512);
-                ((IProgress<double>)Progress).Report((double)1);
+                ((IProgress<double>)Progress).Report(0.33);
+                _driver.WritePage(modeId, 0, data, 0, UARTChannelDriver.WritePageSize);
+                ((IProgress<double>)Progress).Report(0.66);
+                _driver.WritePage(modeId, 1, data, UARTChannelDriver.WritePageSize, UARTChannelDriver.WritePageSize);
+                ((IProgress<double>)Progress).Report(1);
             }).ConfigureAwait(false);
         }
 
@@ -121,7 +121,7 @@ namespace CommunicationLibrary
                 // Size 1300 plus the 512-byte header with EraseSectorSize 4096 gives 1.
                 int sectorsCount = (int)Math.Ceiling((double)(mode.Size + UARTChannelDriver.WritePageSize) / mode.EraseSectorSize);
 
-                byte[] descriptor = new byte[512]; //1 page
+                byte[] descriptor = new byte[UARTChannelDriver.WritePageSize]; //1 page
                 //write mode header. 
                 descriptor[0] = (byte)(mode.FramesCount >> 8);
                 descriptor[1] = (byte)(mode.FramesCount & 0xFF);
@@ -140,15 +140,15 @@ namespace CommunicationLibrary
                 int to = 0;
 
                 int dataToWrite;
-                int totalPages = (int)Math.Ceiling(mode.Size / (double)512);
+                int totalPages = (int)Math.Ceiling(mode.Size / (double)UARTChannelDriver.WritePageSize);
                 int i = 0;
                 // The loop ends when the end offset reaches mode.Size exactly; a Size of 0 writes
                 // no data pages. With Size 1300, pages 1, 2 and 3 get 512, 512 and 276 bytes.
                 while (to != mode.Size)
                 {
                     ((IProgress<double>)Progress).Report((double)i / totalPages);
-                    from = (i + 0) * 512;
-                    to = (i + 1) * 512;
+                    from = i * UARTChannelDriver.WritePageSize;
+                    to = (i + 1) * UARTChannelDriver.WritePageSize;
                     if (to > mode.Size)
                         to = mode.Size;
                     dataToWrite = to - from;

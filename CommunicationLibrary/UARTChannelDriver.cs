@@ -520,7 +520,7 @@ namespace CommunicationLibrary
                         buffer[frameSize - 1] = 0x0A;
 
                         Write(buffer, 0, frameSize);
-                        ((IProgress<double>)progress).Report((double)(j + 1) / (double)lines.Count);
+                        ((IProgress<double>)progress).Report((double)(j + 1) / lines.Count);
                         // The short wait lets the device's answer arrive. Answers are not read per
                         // line; the data buffer is flushed after the last line.
                         _answerReceivedEvent.WaitOne(FrameTimeoutNew);

@@ -78,19 +78,18 @@ namespace Tornevel.PixelPoi.Controls
 
         private void UpdateEffect()
         {
-            CircularImageEffect effect = _circularEffect;
             // Changes made before the template is applied or a source is set are ignored.
             // OnApplyTemplate pushes them once the effect exists.
-            if (this.Source == null || effect == null) return;
-            effect.PixelsCount = Source.PixelHeight;
+            if (this.Source == null || _circularEffect == null) return;
+            _circularEffect.PixelsCount = Source.PixelHeight;
             // Example: a 1300-pixel-wide source with a multiplier of 1 gives 0.5 × 2600/1300 / 1 =
             // 1.0. A 650-wide source gives 2.0. A multiplier of 0 gives infinity.
-            effect.TilesCount = 0.5 * (2600.0 / Source.PixelWidth) / this.StretchMultiplier;
+            _circularEffect.TilesCount = 0.5 * (2600.0 / Source.PixelWidth) / this.StretchMultiplier;
             // Cord share of the total length, e.g. the defaults 0/(0+408) = 0. If both lengths are
             // 0, the result is NaN.
-            effect.InnerRadius = this.CordLength / (this.CordLength + this.StickLength);
-            effect.Direction = this.ClockwiseRotation ? 1 : -1;
-            effect.Phase = this.Phase;
+            _circularEffect.InnerRadius = this.CordLength / (this.CordLength + this.StickLength);
+            _circularEffect.Direction = this.ClockwiseRotation ? 1 : -1;
+            _circularEffect.Phase = this.Phase;
         }
 
         public override void OnApplyTemplate()

@@ -100,9 +100,7 @@ namespace Tornevel.PixelPoi.Models
             // Scales so the height equals the device's pixel count and keeps the aspect ratio: a
             // 400×200 source on an 80-pixel device gives scale 2.5 and an image of 160×80.
             var scale = ((double)SourceImage.PixelHeight) / device.PixelsCount;
-            var image = CreateResizedImage(SourceImage, (int)(SourceImage.PixelWidth / scale), device.PixelsCount);
-
-            return image;
+            return CreateResizedImage(SourceImage, (int)(SourceImage.PixelWidth / scale), device.PixelsCount);
         }
      }
 
@@ -173,7 +171,7 @@ namespace Tornevel.PixelPoi.Models
         {
             // The font size is relative to the pixel count: 80 pixels gives scale 0.6, so FontSize
             // 100 renders at 60.
-            var scale = 0.0075 * ((double)device.PixelsCount);
+            var scale = 0.0075 * device.PixelsCount;
 
             var text = new FormattedText(Text, System.Globalization.CultureInfo.CurrentUICulture, System.Windows.FlowDirection.LeftToRight, new Typeface(FontName), FontSize * scale, new SolidColorBrush(TextColor));
 

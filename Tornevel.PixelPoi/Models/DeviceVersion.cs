@@ -19,8 +19,8 @@ namespace Tornevel.PixelPoi.Models
             {
                 // Group 9 is the trailing text after the optional suffixes, expected as "H.B.F",
                 // for example "3.1.12".
-                var regex = System.Text.RegularExpressions.Regex.Match(model, @"^\w+\s+(\d+)\s?(HD)?(Lite)?(Long)?\s?(Tech)?\s?(i)?(u)?(v)?\s(.*)?$");
-                var version = regex.Groups[9].Value;
+                var match = System.Text.RegularExpressions.Regex.Match(model, @"^\w+\s+(\d+)\s?(HD)?(Lite)?(Long)?\s?(Tech)?\s?(i)?(u)?(v)?\s(.*)?$");
+                var version = match.Groups[9].Value;
                 var versionParts = version.Split('.');
 
                 HardwareVersion = Convert.ToInt32(versionParts[0]);
@@ -33,10 +33,10 @@ namespace Tornevel.PixelPoi.Models
             {
                 // No support for bootloader and firmware version checks.
 
-                var regex = System.Text.RegularExpressions.Regex.Match(model, @"^\w+\s+(\d+)\s*(HD)?\s+(i)?(u)?(v)?\s?v(.*)?$");
+                var match = System.Text.RegularExpressions.Regex.Match(model, @"^\w+\s+(\d+)\s*(HD)?\s+(i)?(u)?(v)?\s?v(.*)?$");
                 // Group 6 is the text after a literal "v", so "iPixel 80 HD v2" gives hardware 2;
                 // bootloader and firmware stay 0. A failure here propagates to the caller.
-                var version = regex.Groups[6].Value;
+                var version = match.Groups[6].Value;
 
                 HardwareVersion = Convert.ToInt32(version);
             }

@@ -71,40 +71,38 @@ namespace Tornevel.PixelPoi.Models
                 result.EraseSectorSize = 0x40000;
             }
 
-            var x = stretchMultiplier;
+            // The stretch is split into whole repeats of a frame, each lasting 1600 * repeatStretch
+            // ticks. For example, a stretch of 3 gives repeatsCount = 2 and repeatStretch = 1.5, so
+            // 2400 ticks twice, 4800 in total (3 * 1600). A stretch of 1 gives one repeat of 1600
+            // ticks. The stretch must be above zero: zero makes repeatsCount 0 and repeatStretch NaN.
+            var repeatsCount = (uint)Math.Ceiling(stretchMultiplier / 2);
 
-            // The stretch is split into whole repeats of a frame, each lasting 1600 * ie ticks.
-            // For example, x = 3 gives it = 2 and ie = 1.5, so 2400 ticks twice, 4800 in total (3
-            // * 1600). x = 1 gives one repeat of 1600 ticks. x must be above zero: zero makes it 0
-            // and ie NaN.
-            var it = (uint)Math.Ceiling((x / 2));
-
-            var ie = x / it;
+            var repeatStretch = stretchMultiplier / repeatsCount;
 
             // The buffer starts zero-filled. The packing below relies on that, because it adds
             // bits into bytes rather than assigning them.
             result.Data = new byte[result.FrameSize * image.PixelWidth];
 
-            result.TicksPerFrame = (uint)(1600 + 1600 * (ie - 1)) * 1;
+            result.TicksPerFrame = (uint)(1600 + 1600 * (repeatStretch - 1));
 
-            result.FrameRepeatsCount = (uint)it;
+            result.FrameRepeatsCount = repeatsCount;
 
             // The profile is loaded even when correctColors is false, so the profile file has to
             // be readable either way.
-            var acp = string.Empty;
+            var profileFileName = string.Empty;
             if (device.IsHD || (device.IsTech && device.IsHD && pixels == 80))
             {
-                acp = "profileHD.xml";
+                profileFileName = "profileHD.xml";
             }
             else if (device.IsLite)
             {
-                acp = "profileLite.xml";
+                profileFileName = "profileLite.xml";
             }
             else
             {
-                acp = "profile.xml";
+                profileFileName = "profile.xml";
             }
-            RawColorConverter pix_rc_convert = RawColorConverter.Load(Path.Combine(App.ColorProfilesPath, acp));
+            RawColorConverter colorConverter = RawColorConverter.Load(Path.Combine(App.ColorProfilesPath, profileFileName));
 
             // Outer loop is the image column, which becomes one frame. Inner loop is the LED
             // position within that frame.
@@ -164,7 +162,7 @@ namespace Tornevel.PixelPoi.Models
                     {
                         // The transformed values must still fit in 12 bits, or the packing below
                         // overlaps neighbouring fields.
-                        color = pix_rc_convert.TransformColor(color);
+                        color = colorConverter.TransformColor(color);
                     }                    
 
                     // Each branch packs the same 36-bit layout and differs only in channel order.
@@ -182,21 +180,21 @@ namespace Tornevel.PixelPoi.Models
                         {
                             if ((id % 2) == 0)
                             {
-                                result.Data[buffer_position] += (byte)(((uint)color.G) >> 4);
-                                result.Data[buffer_position + 1] += (byte)(((uint)color.G) << 4);
-                                result.Data[buffer_position + 1] += (byte)(((uint)color.R) >> 8);
-                                result.Data[buffer_position + 2] += (byte)(((uint)color.R) & 0xFF);
-                                result.Data[buffer_position + 3] += (byte)(((uint)color.B) >> 4);
-                                result.Data[buffer_position + 4] += (byte)(((uint)color.B) << 4);
+                                result.Data[buffer_position] += (byte)(color.G >> 4);
+                                result.Data[buffer_position + 1] += (byte)(color.G << 4);
+                                result.Data[buffer_position + 1] += (byte)(color.R >> 8);
+                                result.Data[buffer_position + 2] += (byte)(color.R & 0xFF);
+                                result.Data[buffer_position + 3] += (byte)(color.B >> 4);
+                                result.Data[buffer_position + 4] += (byte)(color.B << 4);
                             }
                             else
                             {
-                                result.Data[buffer_position] += (byte)(((uint)color.G) >> 8);
-                                result.Data[buffer_position + 1] += (byte)(((uint)color.G) & 0xFF);
-                                result.Data[buffer_position + 2] += (byte)(((uint)color.R) >> 4);
-                                result.Data[buffer_position + 3] += (byte)(((uint)color.R) << 4);
-                                result.Data[buffer_position + 3] += (byte)(((uint)color.B) >> 8);
-                                result.Data[buffer_position + 4] += (byte)(((uint)color.B) & 0xFF);
+                                result.Data[buffer_position] += (byte)(color.G >> 8);
+                                result.Data[buffer_position + 1] += (byte)(color.G & 0xFF);
+                                result.Data[buffer_position + 2] += (byte)(color.R >> 4);
+                                result.Data[buffer_position + 3] += (byte)(color.R << 4);
+                                result.Data[buffer_position + 3] += (byte)(color.B >> 8);
+                                result.Data[buffer_position + 4] += (byte)(color.B & 0xFF);
                             }
                         }
                         else
@@ -205,21 +203,21 @@ namespace Tornevel.PixelPoi.Models
                             // Lite without Icolor sends B, R, G.
                             if ((id % 2) == 0)
                             {
-                                result.Data[buffer_position] += (byte)(((uint)color.B) >> 4);
-                                result.Data[buffer_position + 1] += (byte)(((uint)color.B) << 4);
-                                result.Data[buffer_position + 1] += (byte)(((uint)color.R) >> 8);
-                                result.Data[buffer_position + 2] += (byte)(((uint)color.R) & 0xFF);
-                                result.Data[buffer_position + 3] += (byte)(((uint)color.G) >> 4);
-                                result.Data[buffer_position + 4] += (byte)(((uint)color.G) << 4);
+                                result.Data[buffer_position] += (byte)(color.B >> 4);
+                                result.Data[buffer_position + 1] += (byte)(color.B << 4);
+                                result.Data[buffer_position + 1] += (byte)(color.R >> 8);
+                                result.Data[buffer_position + 2] += (byte)(color.R & 0xFF);
+                                result.Data[buffer_position + 3] += (byte)(color.G >> 4);
+                                result.Data[buffer_position + 4] += (byte)(color.G << 4);
                             }
                             else
                             {
-                                result.Data[buffer_position] += (byte)(((uint)color.B) >> 8);
-                                result.Data[buffer_position + 1] += (byte)(((uint)color.B) & 0xFF);
-                                result.Data[buffer_position + 2] += (byte)(((uint)color.R) >> 4);
-                                result.Data[buffer_position + 3] += (byte)(((uint)color.R) << 4);
-                                result.Data[buffer_position + 3] += (byte)(((uint)color.G) >> 8);
-                                result.Data[buffer_position + 4] += (byte)(((uint)color.G) & 0xFF);
+                                result.Data[buffer_position] += (byte)(color.B >> 8);
+                                result.Data[buffer_position + 1] += (byte)(color.B & 0xFF);
+                                result.Data[buffer_position + 2] += (byte)(color.R >> 4);
+                                result.Data[buffer_position + 3] += (byte)(color.R << 4);
+                                result.Data[buffer_position + 3] += (byte)(color.G >> 8);
+                                result.Data[buffer_position + 4] += (byte)(color.G & 0xFF);
                             }
                         }
                     }
@@ -233,42 +231,42 @@ namespace Tornevel.PixelPoi.Models
                             {
                                 if ((id % 2) == 0)
                                 {
-                                    result.Data[buffer_position] += (byte)(((uint)color.R) >> 4);
-                                    result.Data[buffer_position + 1] += (byte)(((uint)color.R) << 4);
-                                    result.Data[buffer_position + 1] += (byte)(((uint)color.B) >> 8);
-                                    result.Data[buffer_position + 2] += (byte)(((uint)color.B) & 0xFF);
-                                    result.Data[buffer_position + 3] += (byte)(((uint)color.G) >> 4);
-                                    result.Data[buffer_position + 4] += (byte)(((uint)color.G) << 4);
+                                    result.Data[buffer_position] += (byte)(color.R >> 4);
+                                    result.Data[buffer_position + 1] += (byte)(color.R << 4);
+                                    result.Data[buffer_position + 1] += (byte)(color.B >> 8);
+                                    result.Data[buffer_position + 2] += (byte)(color.B & 0xFF);
+                                    result.Data[buffer_position + 3] += (byte)(color.G >> 4);
+                                    result.Data[buffer_position + 4] += (byte)(color.G << 4);
                                 }
                                 else
                                 {
-                                    result.Data[buffer_position] += (byte)(((uint)color.R) >> 8);
-                                    result.Data[buffer_position + 1] += (byte)(((uint)color.R) & 0xFF);
-                                    result.Data[buffer_position + 2] += (byte)(((uint)color.B) >> 4);
-                                    result.Data[buffer_position + 3] += (byte)(((uint)color.B) << 4);
-                                    result.Data[buffer_position + 3] += (byte)(((uint)color.G) >> 8);
-                                    result.Data[buffer_position + 4] += (byte)(((uint)color.G) & 0xFF);
+                                    result.Data[buffer_position] += (byte)(color.R >> 8);
+                                    result.Data[buffer_position + 1] += (byte)(color.R & 0xFF);
+                                    result.Data[buffer_position + 2] += (byte)(color.B >> 4);
+                                    result.Data[buffer_position + 3] += (byte)(color.B << 4);
+                                    result.Data[buffer_position + 3] += (byte)(color.G >> 8);
+                                    result.Data[buffer_position + 4] += (byte)(color.G & 0xFF);
                                 }
                             }
                             else
                             {
                                 if ((id % 2) == 0)
                                 {
-                                    result.Data[buffer_position] += (byte)(((uint)color.G) >> 4);
-                                    result.Data[buffer_position + 1] += (byte)(((uint)color.G) << 4);
-                                    result.Data[buffer_position + 1] += (byte)(((uint)color.R) >> 8);
-                                    result.Data[buffer_position + 2] += (byte)(((uint)color.R) & 0xFF);
-                                    result.Data[buffer_position + 3] += (byte)(((uint)color.B) >> 4);
-                                    result.Data[buffer_position + 4] += (byte)(((uint)color.B) << 4);
+                                    result.Data[buffer_position] += (byte)(color.G >> 4);
+                                    result.Data[buffer_position + 1] += (byte)(color.G << 4);
+                                    result.Data[buffer_position + 1] += (byte)(color.R >> 8);
+                                    result.Data[buffer_position + 2] += (byte)(color.R & 0xFF);
+                                    result.Data[buffer_position + 3] += (byte)(color.B >> 4);
+                                    result.Data[buffer_position + 4] += (byte)(color.B << 4);
                                 }
                                 else
                                 {
-                                    result.Data[buffer_position] += (byte)(((uint)color.G) >> 8);
-                                    result.Data[buffer_position + 1] += (byte)(((uint)color.G) & 0xFF);
-                                    result.Data[buffer_position + 2] += (byte)(((uint)color.R) >> 4);
-                                    result.Data[buffer_position + 3] += (byte)(((uint)color.R) << 4);
-                                    result.Data[buffer_position + 3] += (byte)(((uint)color.B) >> 8);
-                                    result.Data[buffer_position + 4] += (byte)(((uint)color.B) & 0xFF);
+                                    result.Data[buffer_position] += (byte)(color.G >> 8);
+                                    result.Data[buffer_position + 1] += (byte)(color.G & 0xFF);
+                                    result.Data[buffer_position + 2] += (byte)(color.R >> 4);
+                                    result.Data[buffer_position + 3] += (byte)(color.R << 4);
+                                    result.Data[buffer_position + 3] += (byte)(color.B >> 8);
+                                    result.Data[buffer_position + 4] += (byte)(color.B & 0xFF);
                                 }
                             }
                         }
@@ -276,21 +274,21 @@ namespace Tornevel.PixelPoi.Models
                         {
                             if ((id % 2) == 0)
                             {
-                                result.Data[buffer_position] += (byte)(((uint)color.R) >> 4);
-                                result.Data[buffer_position + 1] += (byte)(((uint)color.R) << 4);
-                                result.Data[buffer_position + 1] += (byte)(((uint)color.B) >> 8);
-                                result.Data[buffer_position + 2] += (byte)(((uint)color.B) & 0xFF);
-                                result.Data[buffer_position + 3] += (byte)(((uint)color.G) >> 4);
-                                result.Data[buffer_position + 4] += (byte)(((uint)color.G) << 4);
+                                result.Data[buffer_position] += (byte)(color.R >> 4);
+                                result.Data[buffer_position + 1] += (byte)(color.R << 4);
+                                result.Data[buffer_position + 1] += (byte)(color.B >> 8);
+                                result.Data[buffer_position + 2] += (byte)(color.B & 0xFF);
+                                result.Data[buffer_position + 3] += (byte)(color.G >> 4);
+                                result.Data[buffer_position + 4] += (byte)(color.G << 4);
                             }
                             else
                             {
-                                result.Data[buffer_position] += (byte)(((uint)color.R) >> 8);
-                                result.Data[buffer_position + 1] += (byte)(((uint)color.R) & 0xFF);
-                                result.Data[buffer_position + 2] += (byte)(((uint)color.B) >> 4);
-                                result.Data[buffer_position + 3] += (byte)(((uint)color.B) << 4);
-                                result.Data[buffer_position + 3] += (byte)(((uint)color.G) >> 8);
-                                result.Data[buffer_position + 4] += (byte)(((uint)color.G) & 0xFF);
+                                result.Data[buffer_position] += (byte)(color.R >> 8);
+                                result.Data[buffer_position + 1] += (byte)(color.R & 0xFF);
+                                result.Data[buffer_position + 2] += (byte)(color.B >> 4);
+                                result.Data[buffer_position + 3] += (byte)(color.B << 4);
+                                result.Data[buffer_position + 3] += (byte)(color.G >> 8);
+                                result.Data[buffer_position + 4] += (byte)(color.G & 0xFF);
                             }
                         }
                     }
@@ -305,21 +303,21 @@ namespace Tornevel.PixelPoi.Models
                                     if ((id % 2) == 0)
                                     {
                                         // R, B, G order, as for HD Icolor devices.
-                                        result.Data[buffer_position] += (byte)(((uint)color.R) >> 4);
-                                        result.Data[buffer_position + 1] += (byte)(((uint)color.R) << 4);
-                                        result.Data[buffer_position + 1] += (byte)(((uint)color.B) >> 8);
-                                        result.Data[buffer_position + 2] += (byte)(((uint)color.B) & 0xFF);
-                                        result.Data[buffer_position + 3] += (byte)(((uint)color.G) >> 4);
-                                        result.Data[buffer_position + 4] += (byte)(((uint)color.G) << 4);
+                                        result.Data[buffer_position] += (byte)(color.R >> 4);
+                                        result.Data[buffer_position + 1] += (byte)(color.R << 4);
+                                        result.Data[buffer_position + 1] += (byte)(color.B >> 8);
+                                        result.Data[buffer_position + 2] += (byte)(color.B & 0xFF);
+                                        result.Data[buffer_position + 3] += (byte)(color.G >> 4);
+                                        result.Data[buffer_position + 4] += (byte)(color.G << 4);
                                     }
                                     else
                                     {
-                                        result.Data[buffer_position] += (byte)(((uint)color.R) >> 8);
-                                        result.Data[buffer_position + 1] += (byte)(((uint)color.R) & 0xFF);
-                                        result.Data[buffer_position + 2] += (byte)(((uint)color.B) >> 4);
-                                        result.Data[buffer_position + 3] += (byte)(((uint)color.B) << 4);
-                                        result.Data[buffer_position + 3] += (byte)(((uint)color.G) >> 8);
-                                        result.Data[buffer_position + 4] += (byte)(((uint)color.G) & 0xFF);
+                                        result.Data[buffer_position] += (byte)(color.R >> 8);
+                                        result.Data[buffer_position + 1] += (byte)(color.R & 0xFF);
+                                        result.Data[buffer_position + 2] += (byte)(color.B >> 4);
+                                        result.Data[buffer_position + 3] += (byte)(color.B << 4);
+                                        result.Data[buffer_position + 3] += (byte)(color.G >> 8);
+                                        result.Data[buffer_position + 4] += (byte)(color.G & 0xFF);
                                     }
                                 }
                                 else
@@ -327,21 +325,21 @@ namespace Tornevel.PixelPoi.Models
                                     // G, R, B order.
                                     if ((id % 2) == 0)
                                     {
-                                        result.Data[buffer_position] += (byte)(((uint)color.G) >> 4);
-                                        result.Data[buffer_position + 1] += (byte)(((uint)color.G) << 4);
-                                        result.Data[buffer_position + 1] += (byte)(((uint)color.R) >> 8);
-                                        result.Data[buffer_position + 2] += (byte)(((uint)color.R) & 0xFF);
-                                        result.Data[buffer_position + 3] += (byte)(((uint)color.B) >> 4);
-                                        result.Data[buffer_position + 4] += (byte)(((uint)color.B) << 4);
+                                        result.Data[buffer_position] += (byte)(color.G >> 4);
+                                        result.Data[buffer_position + 1] += (byte)(color.G << 4);
+                                        result.Data[buffer_position + 1] += (byte)(color.R >> 8);
+                                        result.Data[buffer_position + 2] += (byte)(color.R & 0xFF);
+                                        result.Data[buffer_position + 3] += (byte)(color.B >> 4);
+                                        result.Data[buffer_position + 4] += (byte)(color.B << 4);
                                     }
                                     else
                                     {
-                                        result.Data[buffer_position] += (byte)(((uint)color.G) >> 8);
-                                        result.Data[buffer_position + 1] += (byte)(((uint)color.G) & 0xFF);
-                                        result.Data[buffer_position + 2] += (byte)(((uint)color.R) >> 4);
-                                        result.Data[buffer_position + 3] += (byte)(((uint)color.R) << 4);
-                                        result.Data[buffer_position + 3] += (byte)(((uint)color.B) >> 8);
-                                        result.Data[buffer_position + 4] += (byte)(((uint)color.B) & 0xFF);
+                                        result.Data[buffer_position] += (byte)(color.G >> 8);
+                                        result.Data[buffer_position + 1] += (byte)(color.G & 0xFF);
+                                        result.Data[buffer_position + 2] += (byte)(color.R >> 4);
+                                        result.Data[buffer_position + 3] += (byte)(color.R << 4);
+                                        result.Data[buffer_position + 3] += (byte)(color.B >> 8);
+                                        result.Data[buffer_position + 4] += (byte)(color.B & 0xFF);
                                     }
                                 }
                             }
@@ -352,21 +350,21 @@ namespace Tornevel.PixelPoi.Models
                         // Icolor devices not matched above send B, R, G.
                         if ((id % 2) == 0)
                         {
-                            result.Data[buffer_position] += (byte)(((uint)color.B) >> 4);
-                            result.Data[buffer_position + 1] += (byte)(((uint)color.B) << 4);
-                            result.Data[buffer_position + 1] += (byte)(((uint)color.R) >> 8);
-                            result.Data[buffer_position + 2] += (byte)(((uint)color.R) & 0xFF);
-                            result.Data[buffer_position + 3] += (byte)(((uint)color.G) >> 4);
-                            result.Data[buffer_position + 4] += (byte)(((uint)color.G) << 4);
+                            result.Data[buffer_position] += (byte)(color.B >> 4);
+                            result.Data[buffer_position + 1] += (byte)(color.B << 4);
+                            result.Data[buffer_position + 1] += (byte)(color.R >> 8);
+                            result.Data[buffer_position + 2] += (byte)(color.R & 0xFF);
+                            result.Data[buffer_position + 3] += (byte)(color.G >> 4);
+                            result.Data[buffer_position + 4] += (byte)(color.G << 4);
                         }
                         else
                         {
-                            result.Data[buffer_position] += (byte)(((uint)color.B) >> 8);
-                            result.Data[buffer_position + 1] += (byte)(((uint)color.B) & 0xFF);
-                            result.Data[buffer_position + 2] += (byte)(((uint)color.R) >> 4);
-                            result.Data[buffer_position + 3] += (byte)(((uint)color.R) << 4);
-                            result.Data[buffer_position + 3] += (byte)(((uint)color.G) >> 8);
-                            result.Data[buffer_position + 4] += (byte)(((uint)color.G) & 0xFF);
+                            result.Data[buffer_position] += (byte)(color.B >> 8);
+                            result.Data[buffer_position + 1] += (byte)(color.B & 0xFF);
+                            result.Data[buffer_position + 2] += (byte)(color.R >> 4);
+                            result.Data[buffer_position + 3] += (byte)(color.R << 4);
+                            result.Data[buffer_position + 3] += (byte)(color.G >> 8);
+                            result.Data[buffer_position + 4] += (byte)(color.G & 0xFF);
                         }
                     }
                     else if (device.IsUcolor)
@@ -374,21 +372,21 @@ namespace Tornevel.PixelPoi.Models
                         // Ucolor devices send G, R, B.
                         if ((id % 2) == 0)
                         {
-                            result.Data[buffer_position] += (byte)(((uint)color.G) >> 4);
-                            result.Data[buffer_position + 1] += (byte)(((uint)color.G) << 4);
-                            result.Data[buffer_position + 1] += (byte)(((uint)color.R) >> 8);
-                            result.Data[buffer_position + 2] += (byte)(((uint)color.R) & 0xFF);
-                            result.Data[buffer_position + 3] += (byte)(((uint)color.B) >> 4);
-                            result.Data[buffer_position + 4] += (byte)(((uint)color.B) << 4);
+                            result.Data[buffer_position] += (byte)(color.G >> 4);
+                            result.Data[buffer_position + 1] += (byte)(color.G << 4);
+                            result.Data[buffer_position + 1] += (byte)(color.R >> 8);
+                            result.Data[buffer_position + 2] += (byte)(color.R & 0xFF);
+                            result.Data[buffer_position + 3] += (byte)(color.B >> 4);
+                            result.Data[buffer_position + 4] += (byte)(color.B << 4);
                         }
                         else
                         {
-                            result.Data[buffer_position] += (byte)(((uint)color.G) >> 8);
-                            result.Data[buffer_position + 1] += (byte)(((uint)color.G) & 0xFF);
-                            result.Data[buffer_position + 2] += (byte)(((uint)color.R) >> 4);
-                            result.Data[buffer_position + 3] += (byte)(((uint)color.R) << 4);
-                            result.Data[buffer_position + 3] += (byte)(((uint)color.B) >> 8);
-                            result.Data[buffer_position + 4] += (byte)(((uint)color.B) & 0xFF);
+                            result.Data[buffer_position] += (byte)(color.G >> 8);
+                            result.Data[buffer_position + 1] += (byte)(color.G & 0xFF);
+                            result.Data[buffer_position + 2] += (byte)(color.R >> 4);
+                            result.Data[buffer_position + 3] += (byte)(color.R << 4);
+                            result.Data[buffer_position + 3] += (byte)(color.B >> 8);
+                            result.Data[buffer_position + 4] += (byte)(color.B & 0xFF);
                         }
                     }
                     else
@@ -397,21 +395,21 @@ namespace Tornevel.PixelPoi.Models
                         // All remaining devices send B, G, R.
                         if ((id % 2) == 0)
                         {
-                            result.Data[buffer_position] += (byte)(((uint)color.B) >> 4);
-                            result.Data[buffer_position + 1] += (byte)(((uint)color.B) << 4);
-                            result.Data[buffer_position + 1] += (byte)(((uint)color.G) >> 8);
-                            result.Data[buffer_position + 2] += (byte)(((uint)color.G) & 0xFF);
-                            result.Data[buffer_position + 3] += (byte)(((uint)color.R) >> 4);
-                            result.Data[buffer_position + 4] += (byte)(((uint)color.R) << 4);
+                            result.Data[buffer_position] += (byte)(color.B >> 4);
+                            result.Data[buffer_position + 1] += (byte)(color.B << 4);
+                            result.Data[buffer_position + 1] += (byte)(color.G >> 8);
+                            result.Data[buffer_position + 2] += (byte)(color.G & 0xFF);
+                            result.Data[buffer_position + 3] += (byte)(color.R >> 4);
+                            result.Data[buffer_position + 4] += (byte)(color.R << 4);
                         }
                         else
                         {
-                            result.Data[buffer_position] += (byte)(((uint)color.B) >> 8);
-                            result.Data[buffer_position + 1] += (byte)(((uint)color.B) & 0xFF);
-                            result.Data[buffer_position + 2] += (byte)(((uint)color.G) >> 4);
-                            result.Data[buffer_position + 3] += (byte)(((uint)color.G) << 4);
-                            result.Data[buffer_position + 3] += (byte)(((uint)color.R) >> 8);
-                            result.Data[buffer_position + 4] += (byte)(((uint)color.R) & 0xFF);
+                            result.Data[buffer_position] += (byte)(color.B >> 8);
+                            result.Data[buffer_position + 1] += (byte)(color.B & 0xFF);
+                            result.Data[buffer_position + 2] += (byte)(color.G >> 4);
+                            result.Data[buffer_position + 3] += (byte)(color.G << 4);
+                            result.Data[buffer_position + 3] += (byte)(color.R >> 8);
+                            result.Data[buffer_position + 4] += (byte)(color.R & 0xFF);
                         }
                     }
                 }

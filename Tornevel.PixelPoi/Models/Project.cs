@@ -70,15 +70,13 @@ namespace Tornevel.PixelPoi.Models
         {
             var targetDevice = new DeviceDescriptor(model);
 
-            var device = VirtualDevices
+            return VirtualDevices
                 .Where(u =>
                     targetDevice.IsHD == u.IsHD &&
                     targetDevice.IsLite == u.IsLite &&
                     targetDevice.IsTech == u.IsTech &&
                     targetDevice.PixelsCount == u.PixelsCount)
                 .SingleOrDefault();
-
-            return device;
         }
 
         public static void FillDeviceProperies(DeviceDescriptor device)
@@ -90,18 +88,15 @@ namespace Tornevel.PixelPoi.Models
                 return;
             device.CordLength = nearestDevice.CordLength;
             device.StickLength = nearestDevice.StickLength;
-
-            var _ = device.IsKnownDevice;
         }
 
         public void Upgrade()
         {
-            var videModel = BuildEmptyProject();
+            var emptyProject = BuildEmptyProject();
         
-            // The number compares by enum value; 0 is V1 and 2 is V3.
-            if((int)Version > 2)
+            if(Version > ProjectVersion.V3)
                 throw new Exception("Unsupported project version");
-            if((int)Version == 0)
+            if(Version == ProjectVersion.V1)
             {
                 if(Modes.Count != 31)
                     throw new Exception("Bad V1 format");
@@ -115,7 +110,7 @@ namespace Tornevel.PixelPoi.Models
                 }
 
                 // Pads the single modes from 30 to 80, giving 90 modes in total.
-                for (int i = 0; i < videModel.Modes.Count - 10 - 30; i++)
+                for (int i = 0; i < emptyProject.Modes.Count - 10 - 30; i++)
                 {
                     Modes.Insert(Modes.Count, new SingleMode());
                 }
@@ -143,7 +138,7 @@ namespace Tornevel.PixelPoi.Models
 
                 // V2 already had 10 sequences and 70 single modes, so 10 more single modes are
                 // added.
-                for (int i = 0; i < videModel.Modes.Count - 10 - 70; i++)
+                for (int i = 0; i < emptyProject.Modes.Count - 10 - 70; i++)
                 {
                     Modes.Insert(Modes.Count, new SingleMode());
                 }
@@ -153,7 +148,7 @@ namespace Tornevel.PixelPoi.Models
             }
             else if (Version == ProjectVersion.V3)
             {
-                if (Modes.Count != videModel.Modes.Count)
+                if (Modes.Count != emptyProject.Modes.Count)
                     throw new Exception("Bad project format");
             }
 

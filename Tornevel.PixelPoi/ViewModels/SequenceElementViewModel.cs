@@ -53,7 +53,7 @@ namespace Tornevel.PixelPoi.ViewModels
         /// </summary>
         private void RemoveElementCommand_Executed(object parametr)
         {
-            ((ParentSequence.Mode as SequenceMode)).KeyFrames.Remove(Keyframe);
+            (ParentSequence.Mode as SequenceMode).KeyFrames.Remove(Keyframe);
             ParentSequence.SequenceElements.Remove(this);
         }
 

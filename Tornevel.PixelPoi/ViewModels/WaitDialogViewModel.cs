@@ -86,13 +86,13 @@ namespace Tornevel.PixelPoi.ViewModels
                 // On both paths CanClose is raised before Close is called.
                 CanClose = true;
 
-                 DialogService.Close((object)e.DialogDescriptor as WPFControls.Service.Dialogs.DialogDescriptor);
+                DialogService.Close(e.DialogDescriptor);
                  DialogService.ShowMessageBox(new WPFControls.Service.Dialogs.ViewModels.MessageBoxViewModel(FindResourceString("WaitDialogProcessErrorInstructions"), FindResourceString("WaitDialogProcessErrorMessage")), null);
                 return;
             }
 
             CanClose = true;
-             DialogService.Close((object)e.DialogDescriptor as WPFControls.Service.Dialogs.DialogDescriptor);
+            DialogService.Close(e.DialogDescriptor);
         }
     }
 }

@@ -357,8 +357,7 @@ namespace WPFControls.Service.Dialogs
         /// </summary>
         private Window CreateWindowInstance(Type dialogType)
         {
-            var dialog = (Window)Activator.CreateInstance(dialogType);
-            return dialog;
+            return (Window)Activator.CreateInstance(dialogType);
         }
     }
 }
